@@ -211,7 +211,7 @@ namespace ZenneNix
             }
             logger.Debug("End design template backup");
         }
-        private void UIDispatch(Action method)
+        private void UIDispatch(System.Action method)
         {
             // Elapsed time is refreshed before every dispatched action, so it only moves when
             // progress is reported. Hours take no account of days, so after 24 hours the display

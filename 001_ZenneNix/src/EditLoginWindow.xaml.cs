@@ -37,7 +37,7 @@ namespace ZenneNix
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Filter = ResourceService.Current.GetString("String2095");
+            dialog.Filter = ResourceService.Current.GetString("String2047");
             if ((bool)dialog.ShowDialog())
             {
                 this.LandsacpeBackground.Text = dialog.FileName;
@@ -47,7 +47,7 @@ namespace ZenneNix
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Filter = ResourceService.Current.GetString("String2095");
+            dialog.Filter = ResourceService.Current.GetString("String2047");
             if ((bool)dialog.ShowDialog())
             {
                 this.PortraitBackground.Text = dialog.FileName;

@@ -1,5 +1,4 @@
 using SYMETROCustomControls.model;
-using SYMETROCustomControls.resource;
 using SYNCNELClientCore;
 using System;
 using System.Collections.Generic;
@@ -11,9 +10,6 @@ using System.Windows.Documents;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using SYMETROCustomControls.control;
-using SYMETROCustomControls.helper;
-using SYMETROCustomControls.@event;
 using ZenneNix.Helper;
 using ZenneNix.Model;
 using Ionic.Zip;
@@ -239,9 +235,9 @@ namespace ZenneNix
 		/// Refreshes the elapsed-time text before each UI update, so the clock only advances while
 		/// work reports progress. Invoke is synchronous, so the worker waits for the UI thread.
 		/// </summary>
-		void UIDispatch(Action method)
+		void UIDispatch(System.Action method)
 		{
-			Application.Current.Dispatcher.Invoke(new Action(() =>
+			Application.Current.Dispatcher.Invoke(new System.Action(() =>
 			{
 				// elappsed time
 				var elappsed = DateTime.Now - startTime;

@@ -1,11 +1,7 @@
-using SYMETROCustomControls.resource;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using SYMETROCustomControls;
-using SYMETROCustomControls.helper;
-using SYMETROCustomControls.control;
-using SYMETROCustomControls.@event;
 using System.Windows.Media;
 using Newtonsoft.Json.Linq;
 using Ionic.Zip;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ZenneNix.Helper;
 using ZenneNix.Properties;
-using ALRENEXClientCore;
+using SYNCNELClientCore;
 
 namespace ZenneNix
 {

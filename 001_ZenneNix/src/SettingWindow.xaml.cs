@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using ZenneNix.Helper;
 using ZenneNix.Properties;
-using ALRENEXClientCore;
+using SYNCNELClientCore;
 
 namespace ZenneNix
 {

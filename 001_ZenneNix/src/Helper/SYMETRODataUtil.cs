@@ -1,4 +1,4 @@
-using SYNCNEL_DesignTemplate;
+using SYNCNELClientCore;
 using System;
 using System.Collections.Generic;
 using System.IO;
