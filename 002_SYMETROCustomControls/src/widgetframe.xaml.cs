@@ -24,7 +24,8 @@ public partial class WidgetFrame : System.Windows.Controls.UserControl
     private int _height;
     
     // 状態プロパティ
-    public static readonly DependencyProperty SelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(WidgetFrame));
+    public static readonly DependencyProperty SelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(WidgetFrame),
+        new PropertyMetadata(false, (d, e) => ((WidgetFrame)d).BorderBrush = (bool)e.NewValue ? Brushes.DodgerBlue : null));
 
     public bool IsSelected
     {
