@@ -520,14 +520,18 @@ namespace ZenneNix
             _groupMembers.ForEach(WritePosition);
         }
 
-        private static bool IsArrowKey(Key key)
+        /// <summary>
+        /// 矢印キーはキャンバスへ（メニュー操作中を除く）
+        /// </summary>
+        private static bool IsArrowKey(KeyEventArgs e)
         {
-            return key == Key.Left || key == Key.Right || key == Key.Up || key == Key.Down;
+            return (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Up || e.Key == Key.Down)
+                && !(e.OriginalSource is MenuItem);
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (!IsArrowKey(e.Key))
+            if (!IsArrowKey(e))
             {
                 return;
             }
@@ -543,7 +547,7 @@ namespace ZenneNix
 
         private void Window_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            if (!IsArrowKey(e.Key))
+            if (!IsArrowKey(e))
             {
                 return;
             }

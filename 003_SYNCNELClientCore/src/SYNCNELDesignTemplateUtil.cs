@@ -50,7 +50,7 @@ namespace SYNCNELClientCore {
             var scalar = (YamlScalarNode)node;
             var value = scalar.Value;
             // 引用符付きの値は文字列のまま
-            if (scalar.Style != ScalarStyle.Plain && scalar.Style != ScalarStyle.Any) {
+            if (scalar.Style != ScalarStyle.Plain) {
                 return new JValue(value);
             }
             if (value == "" || value == "~" || value == "null") {
