@@ -151,7 +151,7 @@ namespace ZenneNix
 
         private void OnSaveAs(object sender, RoutedEventArgs e)
         {
-            var dialog = new SaveFileDialog { Filter = "Design template (*.zip)|*.zip" };
+            var dialog = new SaveFileDialog { Filter = "Design template (*.zip)|*.zip", DefaultExt = ".zip" };
             if (dialog.ShowDialog(this) != true)
             {
                 return;
