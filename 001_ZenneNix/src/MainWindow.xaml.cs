@@ -39,6 +39,9 @@ namespace ZenneNix
         private Thickness _groupMargin;
         private Rect _band = Rect.Empty;
 
+        // WidgetFrame の枠の幅（画像は Margin からこの分だけ内側に描かれる）
+        private const int FrameBorder = 5;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -224,8 +227,13 @@ namespace ZenneNix
                 return;
             }
             ApplyBasicSetting(window._vmLandscape, _model.Landscape.layout);
-            if (_model.Portrait != null && window._vmPortrait != null)
+            if (window._vmPortrait != null)
             {
+                if (_model.Portrait == null)
+                {
+                    _model.Portrait = _model.Landscape.CloneDeep();
+                    _model.Portrait.Swap();
+                }
                 ApplyBasicSetting(window._vmPortrait, _model.Portrait.layout);
             }
             if (window.IsPortrait && _model.Portrait != null)
@@ -384,7 +392,7 @@ namespace ZenneNix
                 Model = item,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Top,
-                Margin = new Thickness(x, y, 0, 0),
+                Margin = new Thickness(x - FrameBorder, y - FrameBorder, 0, 0),
                 DragStart = (f, origin, start) =>
                 {
                     Select(f);
@@ -397,8 +405,12 @@ namespace ZenneNix
                 },
                 DragCompleted = (f, from, to) =>
                 {
-                    PushUndo();
-                    WritePosition(f);
+                    // クリックだけ、動かないキー操作では Undo を積まない
+                    if (f.Margin.Left != from.X || f.Margin.Top != from.Y)
+                    {
+                        PushUndo();
+                        WritePosition(f);
+                    }
                     return true;
                 }
             };
@@ -409,8 +421,8 @@ namespace ZenneNix
         private static void WritePosition(WidgetFrame frame)
         {
             dynamic item = frame.Model;
-            item.position_x = (int)frame.Margin.Left;
-            item.position_y = (int)frame.Margin.Top;
+            item.position_x = (int)frame.Margin.Left + FrameBorder;
+            item.position_y = (int)frame.Margin.Top + FrameBorder;
         }
 
         private void Select(WidgetFrame frame)
@@ -579,7 +591,7 @@ namespace ZenneNix
             var count = (int)(Math.Max(width, height) / _grid.GridWidth) + 1;
             for (var i = -count; i <= count; i++)
             {
-                var thickness = i % _grid.MainLineCount == 0 ? 2 : 1;
+                var thickness = _grid.MainLineCount > 0 && i % _grid.MainLineCount == 0 ? 2 : 1;
                 var x = originX + i * _grid.GridWidth;
                 var y = originY + i * _grid.GridWidth;
                 if (x >= 0 && x <= width)
