@@ -260,9 +260,13 @@ public partial class WidgetFrame : System.Windows.Controls.UserControl
 
     public void OnArrowKeyUp(KeyEventArgs e)
     {
-        // Reports the move from the margin at the first key down to the current margin. Unlike the
-        // group version, it is reported even when nothing moved.
-        DragCompleted(this, new Point(this._lastMargin.Left, this._lastMargin.Top), new Point(this.Margin.Left, this.Margin.Top));
+        // Reports the move from the margin at the first key down to the current margin, when a key
+        // down started one (none does while group-selected). Unlike the group version, it is
+        // reported even when nothing moved.
+        if (this.DragCompleted is not null && !this._lastMargin.Equals(new System.Windows.Thickness(-1)))
+        {
+            this.DragCompleted(this, new Point(this._lastMargin.Left, this._lastMargin.Top), new Point(this.Margin.Left, this.Margin.Top));
+        }
         this._lastMargin = new System.Windows.Thickness(-1);
         e.Handled = true;
     }

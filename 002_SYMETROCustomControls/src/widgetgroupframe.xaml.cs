@@ -62,7 +62,7 @@ public partial class WidgetGroupFrame : UserControl
         this.Margin = newMargin;
         // Called after every one-unit step so the host can adjust the group's edges while it
         // moves.
-        this.AdjustEdge(this);
+        this.AdjustEdge?.Invoke(this);
         e.Handled = true;
     }
 
@@ -72,7 +72,7 @@ public partial class WidgetGroupFrame : UserControl
         // up.
         if (!this._lastMargin.Equals(this.Margin))
         {
-            this.DragCompleted(this, new Point(this._lastMargin.Left, this._lastMargin.Top), new Point(this.Margin.Left, this.Margin.Top));
+            this.DragCompleted?.Invoke(this, new Point(this._lastMargin.Left, this._lastMargin.Top), new Point(this.Margin.Left, this.Margin.Top));
         }
         // Reset so the next key press records a new starting margin.
         this._lastMargin = new System.Windows.Thickness(-1);
