@@ -20,8 +20,10 @@ namespace SYNCNELClientCore {
             byte[] key = Encoding.UTF8.GetBytes(secretToken);
             // HMACSHA1 accepts keys of any length; the key is the UTF-8 bytes of the secret, so
             // both sides must agree on that encoding.
-            HMACSHA1 hmac = new HMACSHA1(key);
-            byte[] result = hmac.ComputeHash(encrypted);
+            byte[] result;
+            using (HMACSHA1 hmac = new HMACSHA1(key)) {
+                result = hmac.ComputeHash(encrypted);
+            }
             // Lowercase hex with no separators: 20 digest bytes become 40 characters, e.g. "0A-1B"
             // becomes "0a1b".
             return BitConverter.ToString(result).ToLower().Replace("-", "");

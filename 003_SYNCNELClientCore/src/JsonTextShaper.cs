@@ -42,6 +42,10 @@ namespace SYNCNELClientCore {
                         // consecutive escapes combine correctly in the output.
                         inputChar = (char) Convert.ToInt32(new string(buffer), 16);
                         extendedCharacters.Append(inputChar);
+                    } else {
+                        // \b \f \n \r \t stand for their control characters; \" \\ \/ for themselves.
+                        var escapeIndex = "bfnrt".IndexOf(inputChar);
+                        extendedCharacters.Append(escapeIndex < 0 ? inputChar : "\b\f\n\r\t"[escapeIndex]);
                     }
                     extendedMode = false;
                 }

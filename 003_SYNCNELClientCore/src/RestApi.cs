@@ -212,8 +212,8 @@ namespace SYNCNELClientCore {
             var api = string.Format(POST_USER_SESSION, _user);
             var request = GetAuthRequest(targetUrl, api);
             var result = GetAllResponse(request);
-            // A null result from GetAllResponse makes this throw NullReferenceException.
-            return result.ApiStatusCode == HttpStatusCode.OK
+            return result != null && result.ApiStatusCode == HttpStatusCode.OK
+                && result.WebStatusCode == WebExceptionStatus.Success
                 ? true : CreateUserSession(_password);
         }
 
@@ -384,7 +384,7 @@ namespace SYNCNELClientCore {
 
             // Null when GetAllResponse fails; otherwise the body is returned even for error status
             // codes.
-            return GetAllResponse(req).ResultBody;
+            return GetAllResponse(req)?.ResultBody;
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace SYNCNELClientCore {
             request.Method = "DELETE";
 
             // Only 200 counts as success; other 2xx codes such as 204 return false.
-            return GetAllResponse(request).ApiStatusCode == HttpStatusCode.OK ? true : false;
+            return GetAllResponse(request)?.ApiStatusCode == HttpStatusCode.OK ? true : false;
         }
 
         /// <summary>
@@ -430,6 +430,7 @@ namespace SYNCNELClientCore {
                 return false;
             }
 
+            FileStream stream = null;
             try {
                 var encoding = Encoding.UTF8;
                 var targetUrl = string.Format(@"https://{0}/", _server);
@@ -456,7 +457,7 @@ namespace SYNCNELClientCore {
                 var postcontent = encoding.GetBytes(postData);
 
                 // Get Request Stream
-                var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 
                 // Setting length of the amount of data to send
                 req.ContentLength = precontent.Length + postcontent.Length + stream.Length;
@@ -502,6 +503,8 @@ namespace SYNCNELClientCore {
                 logger.Debug(() => exception.ToString());
 
                 return false;
+            } finally {
+                stream?.Close();
             }
         }
 
@@ -585,7 +588,10 @@ namespace SYNCNELClientCore {
         public Syncpoint[] GetUserSyncpoints(string userName) {
             var result = GetUserSyncpointsInternal(userName);
 
-            // A null result throws here; unlike GetSyncpointContents, nothing checks for null.
+            if (result == null) {
+                logger.Debug("Critical error @ GetUserSyncpoints (calling GetUserSyncpointsInternal)");
+                return null;
+            }
             if (result.ApiStatusCode == HttpStatusCode.Unauthorized) {
                 // Logs in again directly instead of checking the session first.
                 if (CreateUserSession(_password) == false) {
@@ -593,6 +599,11 @@ namespace SYNCNELClientCore {
                     return null;
                 }
                 result = GetUserSyncpointsInternal(userName);
+
+                if (result == null) {
+                    logger.Debug("Critical error @ GetUserSyncpoints (calling GetUserSyncpointsInternal)");
+                    return null;
+                }
             }
             if (result.ApiStatusCode != HttpStatusCode.OK
                 || result.WebStatusCode != WebExceptionStatus.Success) {

@@ -36,6 +36,7 @@ namespace ZenneNix.Tests
         public void JsonCharacterSequenceUnescapesAndPrettifies()
         {
             Assert.Equal("name: テスト", new JSONCharacterSequence("name: \\u30c6\\u30b9\\u30c8").Unescape());
+            Assert.Equal("url: \"http://a\\b\"\n", new JSONCharacterSequence("url: \\\"http:\\/\\/a\\\\b\\\"\\n").Unescape());
             Assert.Equal("{\r\n    \"a\": [\r\n        1,\r\n        \"x,{\"\r\n    ]\r\n}",
                 JSONCharacterSequence.Prettify("{\"a\":[1,\"x,{\"]}").Replace("\r\n", "\n").Replace("\n", "\r\n"));
         }
