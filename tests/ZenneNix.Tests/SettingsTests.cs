@@ -21,13 +21,16 @@ namespace ZenneNix.Tests
         }
 
         [Fact]
-        public void BasicSettingCloneIsEqualAndScrollIsIgnored()
+        public void BasicSettingCloneIsEqualUntilASettingChanges()
         {
             var vm = new BasicSettingVM { FontSize = 20, Color = "#FF8000", CommandPosition = CoomandLayout.Left, Scroll = Scroll.No };
             var clone = vm.Clone();
             Assert.True(clone.Equals(vm));
-            Assert.Equal(Scroll.Yes, clone.Scroll);
+            Assert.Equal(Scroll.No, clone.Scroll);
 
+            clone.Scroll = Scroll.Yes;
+            Assert.False(clone.Equals(vm));
+            clone = vm.Clone();
             clone.HorizontalItems = 5;
             Assert.False(clone.Equals(vm));
         }

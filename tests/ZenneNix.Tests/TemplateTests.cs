@@ -59,6 +59,11 @@ namespace ZenneNix.Tests
             {
                 Assert.Contains(fault + " in landscape.yaml", report);
             }
+
+            foreach (var malformed in new[] { "- version\n- layout\n", "version: 1\n1: a\n!!str 1: b\n" })
+            {
+                Assert.Equal(DesignTemplateValidation.FormatError, SYMETRODataUtil.ValidateZipFile(TemplateFiles.WriteZip(malformed), TemplateFiles.NewFolder()));
+            }
         }
 
         [Fact]
@@ -66,7 +71,7 @@ namespace ZenneNix.Tests
         {
             var decomposed = "\u304B\u3099.png";
             var yaml = TemplateFiles.Landscape.Replace("background.png", "\u304C.png");
-            var folder = TemplateFiles.NewFolder();
+            var folder = Path.Combine(TemplateFiles.NewFolder(), "\u30D5\u3099\u30C3\u30AF");
 
             var zip = TemplateFiles.WriteZip(yaml, decomposed, "system.png", "shop.png");
             Assert.Equal(DesignTemplateValidation.Success, SYMETRODataUtil.ValidateZipFile(zip, folder));

@@ -27,14 +27,16 @@ namespace ZenneNix.Helper
 			PopulateMap3099("ハヒフヘホ", "バビブベボ", srcList, destList);
 			PopulateMap309A("ハヒフヘホ", "パピプペポ", srcList, destList);
 
-			string destPath = fullPath;
+			// Only the file name is composed; the folder stays as it is on disk.
+			string destName = Path.GetFileName(fullPath);
 			for (int i = 0; i < srcList.Count; i++)
 			{
 				var srcChar = srcList[i];
 				var destChar = destList[i];
-				destPath = destPath.Replace(srcChar, destChar);
+				destName = destName.Replace(srcChar, destChar);
 			}
-			if (fullPath != destPath)
+			string destPath = Path.Combine(Path.GetDirectoryName(fullPath), destName);
+			if (Path.GetFileName(fullPath) != destName)
 			{
 				// File.Move throws if the target name already exists.
 				File.Move(fullPath, destPath);

@@ -49,12 +49,17 @@ namespace ZenneNix.Helper
         public static DesignTemplateValidation ValidateZipImage(byte[] buff, string extractToFolder)
         {
             // The bytes go through a temp file because the validation reads the archive from a
-            // path. The temp file is deleted once validation returns.
+            // path. The temp file is deleted once validation returns or throws.
             var tempPath = Path.GetTempFileName();
-            File.WriteAllBytes(tempPath, buff);
-            var result = ValidateZipFile(tempPath, extractToFolder);
-            File.Delete(tempPath);
-            return result;
+            try
+            {
+                File.WriteAllBytes(tempPath, buff);
+                return ValidateZipFile(tempPath, extractToFolder);
+            }
+            finally
+            {
+                File.Delete(tempPath);
+            }
         }
 
         /**
@@ -158,12 +163,24 @@ namespace ZenneNix.Helper
                 return false;
             }
 
-            // The cast assumes the document root is a mapping. A scalar or sequence root makes it
-            // throw rather than return false.
-            YamlMappingNode root = (YamlMappingNode)yamlStream.Documents[0].RootNode;
+            // A scalar or sequence root holds none of the tags checked below.
+            YamlMappingNode root = yamlStream.Documents[0].RootNode as YamlMappingNode;
+            if (root == null)
+            {
+                LogError(String.Format("{0}({1}) is not a mapping", file, zipFileName));
+                return false;
+            }
 
             Dictionary<String, Object> rootMappings = new Dictionary<String, Object>();
-            YamlParseChildNode(root, rootMappings);
+            try
+            {
+                YamlParseChildNode(root, rootMappings);
+            }
+            catch (ArgumentException e)
+            {
+                LogError(e.Message + " in " + yamlFullPath);
+                return false;
+            }
             // Every check runs even after a failure, so the report lists all missing tags at once
             // and not just the first.
             Boolean valid = true;

@@ -47,10 +47,15 @@ namespace ZenneNix.Helper
         public static Boolean Unzip(Byte[] buff, String toFolder)
         {
             var tempPath = Path.GetTempFileName();
-            File.WriteAllBytes(tempPath, buff);
-            var result = Unzip(tempPath, toFolder);
-            File.Delete(tempPath);
-            return result;
+            try
+            {
+                File.WriteAllBytes(tempPath, buff);
+                return Unzip(tempPath, toFolder);
+            }
+            finally
+            {
+                File.Delete(tempPath);
+            }
         }
         /**
          * <summary>

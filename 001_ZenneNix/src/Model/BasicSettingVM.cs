@@ -285,8 +285,8 @@ namespace ZenneNix.Model
             PropertyChanged(this, new PropertyChangedEventArgs(name));
         }
         /// <summary>
-        /// Compares every setting except Scroll and IconSizes, so two instances differing only in
-        /// those count as equal. Throws NullReferenceException when obj is null.
+        /// Compares every setting except IconSizes, so two instances differing only in that count
+        /// as equal. Throws NullReferenceException when obj is null.
         /// </summary>
         public bool Equals(BasicSettingVM obj)
         {
@@ -307,6 +307,7 @@ namespace ZenneNix.Model
             if (VerticalItems != obj.VerticalItems) return false;
             if (CommandAreaWidth != obj.CommandAreaWidth) return false;
             if (NeedLabel != obj.NeedLabel) return false;
+            if (Scroll != obj.Scroll) return false;
             return true;
         }
         /// <summary>
@@ -316,7 +317,7 @@ namespace ZenneNix.Model
         public BasicSettingVM Clone()
         {
             // The constructor runs first and sets its defaults, then the initializer overwrites
-            // them; Scroll is not copied, so the clone always has Scroll.Yes.
+            // them.
             return new BasicSettingVM()
             {
                 FontSize = FontSize,
@@ -333,7 +334,8 @@ namespace ZenneNix.Model
                 LabelPosition = LabelPosition,
                 VerticalItems = VerticalItems,
                 CommandAreaWidth = CommandAreaWidth,
-                NeedLabel = NeedLabel
+                NeedLabel = NeedLabel,
+                Scroll = Scroll
             };
         }
     }
