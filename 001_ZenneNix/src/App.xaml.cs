@@ -105,9 +105,9 @@ namespace ZenneNix
                 body.AppendLine();
             }
 
-            // GetTempFileName creates an empty file; appending ".txt" gives a second name, so the
-            // shell opens the report with the text editor associated with that extension.
-            var debugFilePath = Path.GetTempFileName() + ".txt";
+            // A free .txt name in the temp folder, so the shell opens the report with the text
+            // editor associated with that extension; the report stays for the user to send.
+            var debugFilePath = Helper.FileUtil.GetTemporaryTextFile();
             // The address and subject lines head the text file itself; the file is opened for the
             // user to send, not sent by mail.
             var beforeBody = "mailto:support@vendor.example\r\nsubject:Design Studio\r\n\r\n";

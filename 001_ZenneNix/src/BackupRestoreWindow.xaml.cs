@@ -73,7 +73,11 @@ namespace ZenneNix
             {
                 if (IsRestore == true)
                 {
-                    ProcessRestore();
+                    // 失敗時はエラーを表示して閉じたので、完了メッセージは出さない
+                    if (ProcessRestore() == false)
+                    {
+                        return;
+                    }
                     UIDispatch(() =>
                     {
                         MessageBox.Show(ResourceService.Current.GetString("String2139"));
@@ -82,7 +86,10 @@ namespace ZenneNix
                 }
                 else
                 {
-                    ProcessBackup();
+                    if (ProcessBackup() == false)
+                    {
+                        return;
+                    }
                     UIDispatch(() =>
                     {
                         MessageBox.Show(ResourceService.Current.GetString("String2140"));
@@ -92,7 +99,7 @@ namespace ZenneNix
             });
         }
 
-        private void ProcessRestore()
+        private bool ProcessRestore()
         {
             var restApi = RestApi.Instance;
             
@@ -105,25 +112,32 @@ namespace ZenneNix
             });
             foreach (var zipFile in targetList)
             {
-                var fileName2 = Path.GetFileNameWithoutExtension(zipFile);
-                // Backup files are named syncpointId_contentsFolderId; a name without two numeric
-                // parts makes Int64.Parse or the index throw, ending the task without the
-                // completion message.
-                var fileParts = fileName2.Split('_');
-                var syncpointId = Int64.Parse(fileParts[0]);
-                var contentsFolderId = Int64.Parse(fileParts[1]);
-
-                // Contents are fetched only to show their path in the sub message.
-                var contents = restApi.GetSyncpointContents(syncpointId, contentsFolderId);
-                UIDispatch(() =>
+                var result = false;
+                try
                 {
-                    vm.SubProgressValue += 1;
-                    vm.SubMessage = contents.content_path;
-                });
+                    var fileName2 = Path.GetFileNameWithoutExtension(zipFile);
+                    // Backup files are named syncpointId_contentsFolderId; a name without two
+                    // numeric parts makes Int64.Parse or the index throw, which fails the restore.
+                    var fileParts = fileName2.Split('_');
+                    var syncpointId = Int64.Parse(fileParts[0]);
+                    var contentsFolderId = Int64.Parse(fileParts[1]);
 
-                var result = restApi.UploadFile(syncpointId, contentsFolderId, zipFile);
-                // On a failed upload the error is shown and the window is closed, but the loop
-                // keeps uploading the remaining files.
+                    // Contents are fetched only to show their path in the sub message.
+                    var contents = restApi.GetSyncpointContents(syncpointId, contentsFolderId);
+                    UIDispatch(() =>
+                    {
+                        vm.SubProgressValue += 1;
+                        vm.SubMessage = contents?.content_path;
+                    });
+
+                    result = restApi.UploadFile(syncpointId, contentsFolderId, zipFile);
+                }
+                catch (Exception ex)
+                {
+                    logger.Debug(ex.ToString);
+                }
+                // On a failed upload the error is shown, the window is closed and the remaining
+                // files are not uploaded.
                 if (result == false)
                 {
                     UIDispatch(() =>
@@ -131,6 +145,7 @@ namespace ZenneNix
                         MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2143") + ResourceService.Current.GetString("String2142"));
                         Close();
                     });
+                    return false;
                 }
             }
             UIDispatch(() =>
@@ -143,9 +158,10 @@ namespace ZenneNix
                 vm.MainProgressMaximum = 1;
                 vm.MainProgressValue = 1;
             });
+            return true;
         }
 
-        private void ProcessBackup()
+        private bool ProcessBackup()
         {
             logger.Debug("Start design template backup");
             foreach (var sp in Syncpoints)
@@ -191,17 +207,19 @@ namespace ZenneNix
                             MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2172") + ResourceService.Current.GetString("String2142"));
                             Close();
                         });
+                        return false;
                     }
                 }
                 catch (Exception ex)
                 {
-                    //Exceptionが起こっても続ける
+                    //Exceptionが起こったらエラーを表示して閉じ、残りはバックアップしない
                     logger.Debug(ex.ToString);
                     UIDispatch(() =>
                     {
                         MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2172") + ResourceService.Current.GetString("String2142"));
                         Close();
                     });
+                    return false;
                 }
                 UIDispatch(() =>
                 {
@@ -210,6 +228,7 @@ namespace ZenneNix
                 });
             }
             logger.Debug("End design template backup");
+            return true;
         }
         private void UIDispatch(System.Action method)
         {

@@ -115,6 +115,11 @@ namespace ZenneNix
 
         static void BuildVirtualItems(int scrollWidth, int scrollHeight, BasicSettingVM vm, WrapPanel wp)
         {
+            // A grid count below 1, typed before OK validates it, leaves the preview empty.
+            if (vm.HorizontalItems < 1 || vm.VerticalItems < 1)
+            {
+                return;
+            }
             // Integer division gives the cell size. For example, scrollWidth 924 with 4 horizontal
             // items gives cells 231 wide, and the 0 remainder is dropped.
             int xWidth = scrollWidth / vm.HorizontalItems;

@@ -110,13 +110,13 @@ namespace ZenneNix
             }
 
             File.WriteAllText(loginYaml, sb.ToString());
-            // File.Copy is called without overwrite, so a name that already exists in resources
-            // raises an exception.
-            File.Copy(landscape, Path.Combine(resources, Path.GetFileName(landscape)));
+            // A name that already exists in resources, such as the same image picked for both
+            // orientations, is overwritten.
+            File.Copy(landscape, Path.Combine(resources, Path.GetFileName(landscape)), true);
             // The matching @2x or non-@2x companion file is also copied if it sits beside the
             // chosen image.
             DuplicateRetinaImage(landscape, resources);
-            File.Copy(portrait, Path.Combine(resources, Path.GetFileName(portrait)));
+            File.Copy(portrait, Path.Combine(resources, Path.GetFileName(portrait)), true);
             DuplicateRetinaImage(portrait, resources);
 
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
@@ -147,7 +147,7 @@ namespace ZenneNix
                 var newPath = ToNonRetinaFileName(name);
                 if (System.IO.File.Exists(newPath))
                 {
-                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)));
+                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)), true);
                 }
             }
             else
@@ -155,7 +155,7 @@ namespace ZenneNix
                 var newPath = ToRetinaFileName(name);
                 if (System.IO.File.Exists(newPath))
                 {
-                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)));
+                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)), true);
                 }
             }
         }

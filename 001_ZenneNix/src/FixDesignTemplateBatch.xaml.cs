@@ -48,7 +48,7 @@ namespace ZenneNix
 			vm.TotalFolderCount = Syncpoints.Sum(sp => sp.content_folder_count);
 			vm.SubProgressMaximum = 1;
 			vm.SubProgressValue = 0;
-			vm.MainProgressMaximum = 1;
+			vm.MainProgressMaximum = 3;
 			vm.MainProgressValue = 0;
 			String backupPath = BackupFolder;
 			String fixedPath = FileUtil.GetTemporaryFolder();
@@ -81,8 +81,11 @@ namespace ZenneNix
 					// repair or upload.
 					if (!AnalyzeContentTree(Syncpoints, backupPath))
 					{
-						MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2172") + ResourceService.Current.GetString("String2142"));
-						Close();
+						UIDispatch(() =>
+						{
+							MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2172") + ResourceService.Current.GetString("String2142"));
+							Close();
+						});
 						error = true;
 						return;
 					}
@@ -140,8 +143,12 @@ namespace ZenneNix
 				{
 					if (!UploadFixedDesignTemplats(fixedPath))
 					{
-						MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2173") + ResourceService.Current.GetString("String2142"));
-						Close();
+						error = true;
+						UIDispatch(() =>
+						{
+							MessageBox.Show(ResourceService.Current.GetString("String2141") + ResourceService.Current.GetString("String2173") + ResourceService.Current.GetString("String2142"));
+							Close();
+						});
 					}
 				}
 				catch (Exception e)
@@ -197,13 +204,12 @@ namespace ZenneNix
 
 				var content = restApi.GetSyncpointContents(syncpointId, contentId);
 
-				// A missing content lookup skips that file and neither the counter nor the
-				// progress bar moves, so the bar can finish short of its maximum.
+				// A missing content lookup fails the upload stage like a failed upload.
 				if (content is null)
 				{
 					logger.Debug("Network error caused");
 					logger.Debug("Upload failed");
-					continue;
+					return false;
 				}
 				else
 				{
@@ -217,8 +223,8 @@ namespace ZenneNix
 					vm.UploadedDesigntemplateCount++;
 				});
 
-				// The first failed upload stops the whole loop and returns false; later files are
-				// not tried.
+				// The first failed lookup or upload stops the whole loop and returns false; later
+				// files are not tried.
 				if (!restApi.UploadFile(syncpointId, contentId, file))
 				{
 					logger.Debug("Upload failed");
@@ -288,6 +294,7 @@ namespace ZenneNix
 						vm.FailedDesigntemplateCount++;
 					});
 					logger.Debug("Failed to extract design template zip : " + file);
+					FileUtil.ClearDirectory(tempfolder, false);
 					// ignore and go next
 					continue;
 				}
@@ -312,10 +319,9 @@ namespace ZenneNix
 					Int64 syncpointId = Int64.Parse(tokens[0]);
 					Int64 contentId = Int64.Parse(tokens[1]);
 
-					// Lookup is only for the log message; a null result here throws and aborts the
-					// whole repair stage.
+					// Lookup is only for the log message; a failed lookup logs no path.
 					var content = restApi.GetSyncpointContents(syncpointId, contentId);
-					String message = String.Format(ResourceService.Current.GetString("String2181") + ResourceService.Current.GetString("String2182"), content.content_path);
+					String message = String.Format(ResourceService.Current.GetString("String2181") + ResourceService.Current.GetString("String2182"), content?.content_path);
 					logger.Debug(message);
 				}
 
@@ -373,6 +379,7 @@ namespace ZenneNix
 						logger.Debug("Optimize fail");
 					}
 				}
+				FileUtil.ClearDirectory(tempfolder, false);
 			}
 			logger.Debug("End optimize");
 		}

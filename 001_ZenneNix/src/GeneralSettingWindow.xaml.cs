@@ -310,7 +310,11 @@ namespace ZenneNix
 					// Color stored as "#RRGGBB", alpha dropped; for example red 255, green 128,
 					// blue 0 gives "#FF8000".
 					var col = String.Format("#{0:X2}{1:X2}{2:X2}", clr.R, clr.G, clr.B);
-					layout.name.color = col;
+					// A layout without the optional name block has no color to write.
+					if (layout.name != null)
+					{
+						layout.name.color = col;
+					}
 					this.color.Text = col;
 					// Resetting the DataContext forces the OneWay bindings to reread the changed
 					// color.
@@ -328,7 +332,10 @@ namespace ZenneNix
 				{
 					var clr = colorDialog.Color;
 					var col = String.Format("#{0:X2}{1:X2}{2:X2}", clr.R, clr.G, clr.B);
-					layoutV.name.color = col;
+					if (layoutV.name != null)
+					{
+						layoutV.name.color = col;
+					}
 					this.colorV.Text = col;
 					this.Portrait.DataContext = null;
 					this.Portrait.DataContext = layoutV;
