@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the syncpoint REST server that RestApi (003_SYNCNELClientCore) talks to.
+"""Stand-in for the syncpoint REST server that RestApi (SYNCNELClientCore) talks to.
 
 The real server can't be had here. This one does its work for the calls RestApi makes and nothing
 more: sessions, a user's syncpoints, folder contents, design templates and the login screen. It
