@@ -14,15 +14,14 @@ namespace SYNCNELClientCore {
         /// <param name="secretToken">接続トークン</param>
         /// <returns>供開始トークン</returns>
         public static string GenerateChallengeToken(string timestamp, string secretToken) {
-            // Despite the name, this is the HMAC message, not ciphertext; UTF-8 bytes of the
-            // timestamp string.
-            byte[] encrypted = Encoding.UTF8.GetBytes(timestamp);
+            // The HMAC message: UTF-8 bytes of the timestamp string.
+            byte[] message = Encoding.UTF8.GetBytes(timestamp);
             byte[] key = Encoding.UTF8.GetBytes(secretToken);
             // HMACSHA1 accepts keys of any length; the key is the UTF-8 bytes of the secret, so
             // both sides must agree on that encoding.
             byte[] result;
             using (HMACSHA1 hmac = new HMACSHA1(key)) {
-                result = hmac.ComputeHash(encrypted);
+                result = hmac.ComputeHash(message);
             }
             // Lowercase hex with no separators: 20 digest bytes become 40 characters, e.g. "0A-1B"
             // becomes "0a1b".

@@ -186,8 +186,7 @@ namespace SYNCNELClientCore {
             //   他の通信回線を経由した際に改変又は攻撃がないと認めるチャレンジトークンを生成致します。
             string unixTimeString = ClientAPIHelper.ToUNIXTime(DateTime.Now).ToString();
             // The software token uses the fixed API secret, not the per-session secret token.
-            string apiSecret = _secret; // API の secret
-            string challengeToken = ClientAPIHelper.GenerateChallengeToken(unixTimeString, apiSecret);
+            string challengeToken = ClientAPIHelper.GenerateChallengeToken(unixTimeString, _secret); // API の secret
             // Same layout as the user token: "unixtime&accessCode&hmac", Base64 encoded below.
             string syncnelSoftwareToken = unixTimeString + "&" + _accessCode + "&" + challengeToken;
             string headerValue = Convert.ToBase64String(Encoding.ASCII.GetBytes(syncnelSoftwareToken));
@@ -416,7 +415,7 @@ namespace SYNCNELClientCore {
             request.Method = "DELETE";
 
             // Only 200 counts as success; other 2xx codes such as 204 return false.
-            return GetAllResponse(request)?.ApiStatusCode == HttpStatusCode.OK ? true : false;
+            return GetAllResponse(request)?.ApiStatusCode == HttpStatusCode.OK;
         }
 
         /// <summary>
@@ -497,7 +496,7 @@ namespace SYNCNELClientCore {
                 reqStream.Close();
                 // A null result from GetAllResponse throws here and is caught below, also
                 // returning false.
-                return GetAllResponse(req).ApiStatusCode == HttpStatusCode.OK ? true : false;
+                return GetAllResponse(req).ApiStatusCode == HttpStatusCode.OK;
             } catch (Exception exception) {
                 logger.Debug("Exception caused UploadFile");
                 logger.Debug(() => exception.ToString());
