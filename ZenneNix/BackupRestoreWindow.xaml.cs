@@ -115,10 +115,10 @@ namespace ZenneNix
                 var result = false;
                 try
                 {
-                    var fileName2 = Path.GetFileNameWithoutExtension(zipFile);
+                    var fileName = Path.GetFileNameWithoutExtension(zipFile);
                     // Backup files are named syncpointId_contentsFolderId; a name without two
                     // numeric parts makes Int64.Parse or the index throw, which fails the restore.
-                    var fileParts = fileName2.Split('_');
+                    var fileParts = fileName.Split('_');
                     var syncpointId = Int64.Parse(fileParts[0]);
                     var contentsFolderId = Int64.Parse(fileParts[1]);
 
@@ -223,7 +223,7 @@ namespace ZenneNix
                 }
                 UIDispatch(() =>
                 {
-                    // Advanced after each syncpoint, whether it succeeded or failed.
+                    // Advanced after each syncpoint that was backed up.
                     vm.MainProgressValue++;
                 });
             }

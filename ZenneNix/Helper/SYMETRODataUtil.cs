@@ -588,15 +588,15 @@ namespace ZenneNix.Helper
                 // afterwards.
                 model.Landscape = new Model.DesignTemplate();
                 String landscape = Path.Combine(devicesIpad, "landscape.yaml");
-                var landscapeVersion = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(landscape, out landscape_changed);
-                model.Landscape.Deserialize(landscapeVersion);
+                var landscapeJson = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(landscape, out landscape_changed);
+                model.Landscape.Deserialize(landscapeJson);
 
                 String portrait = Path.Combine(devicesIpad, "portrait.yaml");
                 if (File.Exists(portrait))
                 {
                     model.Portrait = new Model.DesignTemplate();
-                    var portraitVersion = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(portrait, out portrait_changed);
-                    model.Portrait.Deserialize(portraitVersion);
+                    var portraitJson = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(portrait, out portrait_changed);
+                    model.Portrait.Deserialize(portraitJson);
                 }
                 else
                 {
@@ -663,8 +663,8 @@ namespace ZenneNix.Helper
 
                 model.Landscape = new Model.DesignTemplate();
                 String landscape = Path.Combine(devicesIpad, "landscape.yaml");
-                var landscapeVersion = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(landscape, out landscape_changed);
-                model.Landscape.Deserialize(landscapeVersion);
+                var landscapeJson = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(landscape, out landscape_changed);
+                model.Landscape.Deserialize(landscapeJson);
                 // Defaults are applied here but not in LoadDocumentSilent. The converter's changed
                 // flags are ignored.
                 ApplyDefaultValue(model.Landscape);
@@ -673,8 +673,8 @@ namespace ZenneNix.Helper
                 if (File.Exists(portrait))
                 {
                     model.Portrait = new Model.DesignTemplate();
-                    var portraitVersion = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(portrait, out portrait_changed);
-                    model.Portrait.Deserialize(portraitVersion);
+                    var portraitJson = SYNCNELDesignTemplateUtil.BuildJsonObjectFromYamlFile(portrait, out portrait_changed);
+                    model.Portrait.Deserialize(portraitJson);
                     ApplyDefaultValue(model.Portrait);
                 }
                 model.Current = model.Landscape;
