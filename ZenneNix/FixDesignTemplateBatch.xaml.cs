@@ -243,13 +243,13 @@ namespace ZenneNix
 		/// </summary>
 		void UIDispatch(System.Action method)
 		{
-			Application.Current.Dispatcher.Invoke(new System.Action(() =>
+			Application.Current.Dispatcher.Invoke(() =>
 			{
 				// elappsed time
 				var elappsed = DateTime.Now - startTime;
 				// Hours wrap past 24, since only the Hours component is used.
 				vm.ElappseTime = elappsed.Hours.ToString("00") + ":" + elappsed.Minutes.ToString("00") + ":" + elappsed.Seconds.ToString("00");
-			}));
+			});
 
 			Application.Current.Dispatcher.Invoke(method);
 		}
@@ -282,19 +282,19 @@ namespace ZenneNix
 
 				// Each template unzips into its own fresh temporary folder so files from earlier
 				// templates cannot mix in.
-				String tempfolder = FileUtil.GetTemporaryFolder();
-				ZipUtil.Unzip(file, tempfolder);
+				String extractedFolder = FileUtil.GetTemporaryFolder();
+				ZipUtil.Unzip(file, extractedFolder);
 
 				// A zip lacking the expected landscape layout file counts as failed and is skipped
 				// before parsing.
-				if (!ValidateTemplate(tempfolder))
+				if (!ValidateTemplate(extractedFolder))
 				{
 					UIDispatch(() =>
 					{
 						vm.FailedDesigntemplateCount++;
 					});
 					logger.Debug("Failed to extract design template zip : " + file);
-					FileUtil.ClearDirectory(tempfolder, false);
+					FileUtil.ClearDirectory(extractedFolder, false);
 					// ignore and go next
 					continue;
 				}
@@ -304,7 +304,7 @@ namespace ZenneNix
 				// A true result here is treated as an image-path error, and the landscape
 				// background is replaced with the bundled default image, overwriting any existing
 				// file.
-				if (SYMETRODataUtil.LoadDocumentSilent(tempfolder, ref model))
+				if (SYMETRODataUtil.LoadDocumentSilent(extractedFolder, ref model))
 				{
 					logger.Debug("Apply default background design");
 					vm.ImagePathErrorCount++;
@@ -379,7 +379,7 @@ namespace ZenneNix
 						logger.Debug("Optimize fail");
 					}
 				}
-				FileUtil.ClearDirectory(tempfolder, false);
+				FileUtil.ClearDirectory(extractedFolder, false);
 			}
 			logger.Debug("End optimize");
 		}

@@ -36,22 +36,22 @@ namespace ZenneNix.Model
 			layout = JsonConvert.DeserializeObject<Layout>(obj["layout"].ToString());
 			if(obj["actions"] != null)
 			{
-				foreach (JToken item in (IEnumerable<JToken>)obj["actions"])
+				foreach (JToken item in obj["actions"])
 				{
-					var item2 = (JProperty)item;
-					var action = JsonConvert.DeserializeObject<Action>(item2.Value.ToString());
+					var property = (JProperty)item;
+					var action = JsonConvert.DeserializeObject<Action>(property.Value.ToString());
 					// Dictionary.Add throws if a key repeats, so calling Deserialize twice on one
 					// instance fails unless the dictionaries are emptied first.
-					actions.Add(item2.Name, action);
+					actions.Add(property.Name, action);
 				}
 			}
 			if(obj["contents"] != null)
 			{
-				foreach (JToken item in (IEnumerable<JToken>)obj["contents"])
+				foreach (JToken item in obj["contents"])
 				{
-					var item2 = (JProperty)item;
-					var content = JsonConvert.DeserializeObject<CustomAction>(item2.Value.ToString());
-					contents.Add(item2.Name, content);
+					var property = (JProperty)item;
+					var content = JsonConvert.DeserializeObject<CustomAction>(property.Value.ToString());
+					contents.Add(property.Name, content);
 				}
 			}
 
@@ -165,7 +165,7 @@ namespace ZenneNix.Model
 		/// </summary>
 		private void SerializeSub(JToken value, int indent, StringBuilder sb)
 		{
-			foreach (JToken item in (IEnumerable<JToken>)value)
+			foreach (JToken item in value)
 			{
 				var prop = (JProperty)item;
 				// オブジェクトの場合は再帰的に出力
