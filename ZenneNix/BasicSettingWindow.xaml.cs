@@ -288,7 +288,7 @@ namespace ZenneNix
                 System.Windows.FlowDirection.LeftToRight,
                 new System.Windows.Media.Typeface(typeFace),
                 fontSize,
-                (System.Windows.Media.Brush)Brushes.White);
+                Brushes.White);
             return new Size(formattedText.Width, formattedText.Height);
         }
 
