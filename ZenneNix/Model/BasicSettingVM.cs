@@ -84,9 +84,6 @@ namespace ZenneNix.Model
             set
             {
                 if (_needLabel == value) return;
-                // This second check can only run when the first found the values different, so it
-                // never returns.
-                if (Equals(_needLabel, value)) return;
                 _needLabel = value;
                 OnPropertyChanged(nameof(NeedLabel));
             }
@@ -100,7 +97,6 @@ namespace ZenneNix.Model
             set
             {
                 if (_scroll == value) return;
-                if (Equals(_scroll, value)) return;
                 _scroll = value;
                 OnPropertyChanged(nameof(Scroll));
             }
@@ -114,7 +110,6 @@ namespace ZenneNix.Model
             set
             {
                 if (_commandPosition == value) return;
-                if (Equals(_commandPosition, value)) return;
                 _commandPosition = value;
                 OnPropertyChanged(nameof(CommandPosition));
             }
@@ -128,7 +123,6 @@ namespace ZenneNix.Model
             set
             {
                 if (_labelPosition == value) return;
-                if (Equals(_labelPosition, value)) return;
                 _labelPosition = value;
                 OnPropertyChanged(nameof(LabelPosition));
             }
