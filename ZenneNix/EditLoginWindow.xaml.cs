@@ -140,14 +140,14 @@ namespace ZenneNix
             Close();
         }
 
-        void DuplicateRetinaImage(string name, string resouces)
+        void DuplicateRetinaImage(string name, string resources)
         {
             if (IsRetina(name))
             {
                 var newPath = ToNonRetinaFileName(name);
                 if (System.IO.File.Exists(newPath))
                 {
-                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)), true);
+                    System.IO.File.Copy(newPath, Path.Combine(resources, Path.GetFileName(newPath)), true);
                 }
             }
             else
@@ -155,7 +155,7 @@ namespace ZenneNix
                 var newPath = ToRetinaFileName(name);
                 if (System.IO.File.Exists(newPath))
                 {
-                    System.IO.File.Copy(newPath, Path.Combine(resouces, Path.GetFileName(newPath)), true);
+                    System.IO.File.Copy(newPath, Path.Combine(resources, Path.GetFileName(newPath)), true);
                 }
             }
         }

@@ -141,7 +141,7 @@ namespace ZenneNix
 
 				try
 				{
-					if (!UploadFixedDesignTemplats(fixedPath))
+					if (!UploadFixedDesignTemplates(fixedPath))
 					{
 						error = true;
 						UIDispatch(() =>
@@ -187,7 +187,7 @@ namespace ZenneNix
 		/// "12_345.zip" gives syncpoint 12 and content 345. A name without both numeric parts
 		/// throws and ends the stage.
 		/// </summary>
-		private bool UploadFixedDesignTemplats(String fixedPath)
+		private bool UploadFixedDesignTemplates(String fixedPath)
 		{
 			logger.Debug("Start upload");
 			RestApi restApi = RestApi.Instance;

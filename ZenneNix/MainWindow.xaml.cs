@@ -63,7 +63,7 @@ namespace ZenneNix
                 Close();
                 return;
             }
-            OpenTemplate(FileUtil.GetDefaultDesignTempltePath());
+            OpenTemplate(FileUtil.GetDefaultDesignTemplatePath());
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace ZenneNix
 
         private void OnNew(object sender, RoutedEventArgs e)
         {
-            OpenTemplate(FileUtil.GetDefaultDesignTempltePath());
+            OpenTemplate(FileUtil.GetDefaultDesignTemplatePath());
         }
 
         private void OnOpen(object sender, RoutedEventArgs e)

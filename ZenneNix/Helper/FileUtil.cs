@@ -122,7 +122,7 @@ namespace ZenneNix.Helper
             return AppDomain.CurrentDomain.BaseDirectory;
         }
 
-        public static String GetDefaultDesignTempltePath()
+        public static String GetDefaultDesignTemplatePath()
         {
             return Path.Combine(GetApplicationPath(), "default2.zip");
         }

@@ -22,7 +22,7 @@ namespace ZenneNix.Tests
         public void DefaultTemplateOpens()
         {
             var folder = TemplateFiles.NewFolder();
-            Assert.Equal(DesignTemplateValidation.Success, SYMETRODataUtil.ValidateZipFile(FileUtil.GetDefaultDesignTempltePath(), folder));
+            Assert.Equal(DesignTemplateValidation.Success, SYMETRODataUtil.ValidateZipFile(FileUtil.GetDefaultDesignTemplatePath(), folder));
 
             var model = new SYMETRODataModel();
             Assert.False(SYMETRODataUtil.LoadDocumentSilent(folder, ref model));
