@@ -45,7 +45,7 @@ public partial class WidgetFrame : System.Windows.Controls.UserControl
 
     public bool IsGroupSelected { get; set; }
     public string ImagePath { get; set; }
-    public string AddHocTitle { get; set; }
+    public string AdHocTitle { get; set; }
     public object Model { get; set; }
 
     public WidgetFrame()
@@ -94,7 +94,7 @@ public partial class WidgetFrame : System.Windows.Controls.UserControl
 
     public void CreateImage()
     {
-        // A missing or null path falls back to a text placeholder built from AddHocTitle, and the
+        // A missing or null path falls back to a text placeholder built from AdHocTitle, and the
         // stored width and height are left as they were.
         if (System.IO.File.Exists(this.ImagePath))
         {
@@ -123,7 +123,7 @@ public partial class WidgetFrame : System.Windows.Controls.UserControl
         else
         {
             this.SP.Children.Clear();
-            this.SP.Children.Add(new TextBlock() {Text = string.Format(ResourceService.Current.GetString("String11"),AddHocTitle) });
+            this.SP.Children.Add(new TextBlock() {Text = string.Format(ResourceService.Current.GetString("String11"),AdHocTitle) });
             
         }
     }

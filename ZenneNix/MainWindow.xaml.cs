@@ -388,7 +388,7 @@ namespace ZenneNix
             var frame = new WidgetFrame
             {
                 ImagePath = _model.GetResourceFullPath(image),
-                AddHocTitle = key,
+                AdHocTitle = key,
                 Model = item,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Top,
