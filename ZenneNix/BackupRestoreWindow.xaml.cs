@@ -34,7 +34,7 @@ namespace ZenneNix
         public string WindowTitle { get; set; }
 
         /// <summary>
-        /// サインーチの一覧を設定します
+        /// syncpointの一覧を設定します
         /// </summary>
         public Syncpoint[] Syncpoints { get; set; }
 
